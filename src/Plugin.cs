@@ -23,7 +23,7 @@ namespace LethalGearLeveling
 
             Core.GearConfig.Init(this.Config);
 
-            Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), modGUID);
+            new Harmony(modGUID).PatchAll(Assembly.GetExecutingAssembly());
             logger.LogInfo($"Plugin {modGUID} is loaded!");
         }
     }

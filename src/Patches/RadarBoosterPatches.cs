@@ -54,7 +54,7 @@ namespace LethalGearLeveling.Patches
         private static IEnumerable<CodeInstruction> ScaleFlashStun(IEnumerable<CodeInstruction> instructions)
         {
             CodeMatcher matcher = new CodeMatcher(instructions)
-                .MatchForward(false, new CodeMatch(OpCodes.Ldc_R4, vanillaFlashStun));
+                .MatchStartForward(new CodeMatch(OpCodes.Ldc_R4, vanillaFlashStun));
             if (matcher.IsInvalid)
             {
                 Plugin.logger.LogError("Could not find the radar booster's flash stun time; flash stun bonus disabled");

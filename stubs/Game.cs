@@ -1,0 +1,385 @@
+// Stand-in for Lethal Company's own classes: the fields and methods the plug-in reads or patches, each doing
+// a plain version of the game's work, with the game's constants where the plug-in's patches look for them.
+// Constants stay inside the patched methods (no lambdas there), as they are in the game's code.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using GameNetcodeStuff;
+using Unity.Netcode;
+using UnityEngine;
+
+public class Item
+{
+    public string itemName;
+    public GameObject spawnPrefab;
+    public bool saveItemVariable;
+    public bool requiresBattery;
+    public float batteryUsage = 100f;
+}
+
+public class AllItemsList
+{
+    public List<Item> itemsList = new List<Item>();
+}
+
+public class Battery
+{
+    public float charge = 1f;
+    public bool empty;
+}
+
+public class SelectableLevel
+{
+    public bool planetHasTime;
+}
+
+public class ScanNodeProperties : MonoBehaviour { }
+
+public enum ScreenShakeType { Small, Big, Long, VeryStrong }
+
+public class GrabbableObject : NetworkBehaviour
+{
+    public Item itemProperties;
+    public PlayerControllerB playerHeldBy;
+    public bool isHeld, isPocketed, isBeingUsed;
+    public Battery insertedBattery;
+    public bool isInShipRoom, isInElevator, deactivated;
+    public float useCooldown, currentUseCooldown;
+
+    public virtual void Update()
+    {
+        if (currentUseCooldown >= 0f) currentUseCooldown -= Time.deltaTime;
+        if (isBeingUsed && itemProperties.requiresBattery && insertedBattery != null && !insertedBattery.empty)
+        {
+            insertedBattery.charge -= Time.deltaTime / itemProperties.batteryUsage;
+            if (insertedBattery.charge <= 0f)
+            {
+                insertedBattery.charge = 0f;
+                insertedBattery.empty = true;
+                isBeingUsed = false;
+            }
+        }
+    }
+
+    public virtual int GetItemDataToSave() => 0;
+
+    public virtual void LoadItemSaveData(int saveData) { }
+
+    public virtual void ItemActivate(bool used, bool buttonDown = true) { }
+
+    // the use button: waits out the cooldown, then activates
+    public void UseItemOnClient(bool buttonDown = true)
+    {
+        if (!RequireCooldown()) ItemActivate(!isBeingUsed, buttonDown);
+    }
+
+    public bool RequireCooldown()
+    {
+        if (useCooldown <= 0f) return false;
+        if (currentUseCooldown > 0f) return true;
+        currentUseCooldown = useCooldown;
+        return false;
+    }
+
+    protected Vector3 HolderPosition => playerHeldBy != null ? playerHeldBy.transform.position : transform.position;
+}
+
+public class StartOfRound : NetworkBehaviour
+{
+    public static StartOfRound Instance;
+    public AllItemsList allItemsList = new AllItemsList();
+    public SelectableLevel currentLevel;
+    public bool inShipPhase = true;
+    public PlayerControllerB localPlayerController;
+
+    public void Awake() => Instance = this;
+
+    public void Start() { }
+
+    // spawns the saved ship items; each item whose saveItemVariable is set takes the next saved int
+    public void LoadShipGrabbableItems()
+    {
+        string saveFile = GameNetworkManager.Instance.currentSaveFileName;
+        if (!ES3.KeyExists("shipGrabbableItemIDs", saveFile)) return;
+        int[] ids = ES3.Load<int[]>("shipGrabbableItemIDs", saveFile);
+        int[] saveData = ES3.KeyExists("shipItemSaveData", saveFile) ? ES3.Load<int[]>("shipItemSaveData", saveFile) : new int[0];
+        int next = 0;
+        foreach (int id in ids)
+        {
+            if (id < 0 || id >= allItemsList.itemsList.Count) continue;
+            var item = Instantiate(allItemsList.itemsList[id].spawnPrefab).GetComponent<GrabbableObject>();
+            item.isInShipRoom = true;
+            item.NetworkObject.Spawn();
+            if (item.itemProperties.saveItemVariable && next < saveData.Length) item.LoadItemSaveData(saveData[next++]);
+        }
+    }
+}
+
+public class GameNetworkManager : MonoBehaviour
+{
+    public static GameNetworkManager Instance;
+    public string currentSaveFileName = "LCSaveFile1";
+    public PlayerControllerB localPlayerController;
+
+    private void Awake() => Instance = this;
+
+    public void SaveItemsInShip()
+    {
+        var items = FindObjectsByType<GrabbableObject>(FindObjectsSortMode.InstanceID).Where(x => x.isInShipRoom && !x.deactivated).ToList();
+        ES3.Save("shipGrabbableItemIDs", items.Select(x => StartOfRound.Instance.allItemsList.itemsList.IndexOf(x.itemProperties)).ToArray(), currentSaveFileName);
+        ES3.Save("shipItemSaveData", items.Where(x => x.itemProperties.saveItemVariable).Select(x => x.GetItemDataToSave()).ToArray(), currentSaveFileName);
+    }
+}
+
+public class RoundManager : NetworkBehaviour
+{
+    public static RoundManager Instance;
+    public float totalScrapValueInLevel;
+    public int scrapCollectedInLevel;
+
+    private void Awake() => Instance = this;
+
+    // the ship leaves: what is not in the ship is lost
+    public void DespawnPropsAtEndOfRound(bool despawnAllItems = false)
+    {
+        if (!IsServer) return;
+        foreach (GrabbableObject item in FindObjectsByType<GrabbableObject>(FindObjectsSortMode.None))
+        {
+            if (despawnAllItems || (!item.isHeld && !item.isInShipRoom) || item.deactivated)
+                item.NetworkObject.Despawn();
+        }
+    }
+}
+
+public class HUDManager : NetworkBehaviour
+{
+    public static HUDManager Instance;
+    public float flashFilter;
+    public readonly List<string> tipsShown = new List<string>();
+
+    private void Awake() => Instance = this;
+
+    public void DisplayTip(string headerText, string bodyText, bool isWarning = false, bool useSave = false, string prefsKey = "LC_Tip1")
+    {
+        tipsShown.Add(headerText + ": " + bodyText);
+        System.Console.WriteLine($"[tip] {headerText}: {bodyText}");
+    }
+
+    public void ShakeCamera(ScreenShakeType shakeType) { }
+}
+
+public class EnemyType
+{
+    public bool canDie = true;
+    public bool canBeStunned = true;
+}
+
+public class EnemyAI : NetworkBehaviour
+{
+    public EnemyType enemyType = new EnemyType();
+    public int enemyHP = 3;
+    public bool isEnemyDead;
+    public float stunNormalizedTimer = -1f;
+    public float postStunInvincibilityTimer;
+
+    public virtual void Update()
+    {
+        if (stunNormalizedTimer >= 0f) stunNormalizedTimer -= Time.deltaTime;
+        else if (postStunInvincibilityTimer >= 0f) postStunInvincibilityTimer -= Time.deltaTime * 5f;
+    }
+
+    public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
+    {
+        if (isEnemyDead || !enemyType.canDie) return;
+        enemyHP -= force;
+        if (enemyHP <= 0) isEnemyDead = true;
+    }
+
+    public void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f, PlayerControllerB setStunnedByPlayer = null)
+    {
+        if (isEnemyDead || !enemyType.canBeStunned) return;
+        if (!setToStunned) stunNormalizedTimer = 0f;
+        else if (postStunInvincibilityTimer < 0f)
+        {
+            stunNormalizedTimer = setToStunTime;
+            postStunInvincibilityTimer = 0.5f;
+        }
+    }
+
+    // the living enemies around a point, nearest first
+    public static List<EnemyAI> Near(Vector3 position, float radius)
+        => FindObjectsByType<EnemyAI>(FindObjectsSortMode.None).Where(e => !e.isEnemyDead && Vector3.Distance(e.transform.position, position) <= radius)
+            .OrderBy(e => Vector3.Distance(e.transform.position, position)).ToList();
+}
+
+public class FlashlightItem : GrabbableObject
+{
+    public Light flashlightBulb;
+    public bool usingPlayerHelmetLight;
+    public int flashlightTypeID;
+
+    public override void Update() => base.Update();
+
+    public override void ItemActivate(bool used, bool buttonDown = true)
+    {
+        isBeingUsed = used;
+        if (flashlightBulb != null) flashlightBulb.enabled = used;
+    }
+}
+
+public class DoorLock : NetworkBehaviour
+{
+    public float maxTimeLeft = 60f;
+    public float lockPickTimeLeft = 60f;
+    public bool isLocked = true;
+}
+
+public class LockPicker : GrabbableObject
+{
+    public DoorLock currentlyPickingDoor;
+    public bool isPickingLock;
+
+    public void PlaceOnDoor(DoorLock doorScript, bool lockPicker1)
+    {
+        currentlyPickingDoor = doorScript;
+        isPickingLock = true;
+        doorScript.lockPickTimeLeft = doorScript.maxTimeLeft;
+    }
+
+    public override void Update()
+    {
+        base.Update();
+        if (!isPickingLock || currentlyPickingDoor == null) return;
+        currentlyPickingDoor.lockPickTimeLeft -= Time.deltaTime;
+        if (currentlyPickingDoor.lockPickTimeLeft <= 0f) FinishPickingLock();
+    }
+
+    public void FinishPickingLock()
+    {
+        currentlyPickingDoor.isLocked = false;
+        isPickingLock = false;
+        currentlyPickingDoor = null;
+    }
+}
+
+public class JetpackItem : GrabbableObject
+{
+    public float jetpackAcceleration = 10f;
+    private bool jetpackActivated;
+    private Vector3 forces;
+
+    public override void ItemActivate(bool used, bool buttonDown = true)
+    {
+        jetpackActivated = buttonDown;
+        isBeingUsed = buttonDown;
+    }
+
+    // thrust lifts the holder; the ground is at height 0
+    public override void Update()
+    {
+        base.Update();
+        if (playerHeldBy == null) return;
+        if (jetpackActivated) forces += Vector3.up * (jetpackAcceleration * Time.deltaTime);
+        else forces -= Vector3.up * (9.81f * Time.deltaTime);
+        playerHeldBy.transform.position += forces * Time.deltaTime;
+        playerHeldBy.thisController.isGrounded = playerHeldBy.transform.position.y <= 0f;
+        if (playerHeldBy.thisController.isGrounded)
+        {
+            playerHeldBy.transform.position = new Vector3(playerHeldBy.transform.position.x, 0f, playerHeldBy.transform.position.z);
+            forces = Vector3.zero;
+        }
+    }
+}
+
+public class KnifeItem : GrabbableObject
+{
+    public int knifeHitForce = 1;
+    public AudioSource knifeAudio;
+    public AudioClip[] hitSFX = new AudioClip[0];
+    private float timeAtLastDamageDealt;
+
+    public override void ItemActivate(bool used, bool buttonDown = true) => HitKnife();
+
+    public void HitKnife(bool cancel = false)
+    {
+        if (cancel || Time.realtimeSinceStartup - timeAtLastDamageDealt <= 0.43f) return;
+        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 0.75f))
+        {
+            timeAtLastDamageDealt = Time.realtimeSinceStartup;
+            enemy.HitEnemy(knifeHitForce, playerHeldBy, true);
+            return;
+        }
+    }
+}
+
+public class Shovel : GrabbableObject
+{
+    public int shovelHitForce = 1;
+    public AudioSource shovelAudio;
+    public AudioClip[] hitSFX = new AudioClip[0];
+}
+
+public class GunAmmo : GrabbableObject
+{
+    public int ammoType;
+}
+
+public class ShotgunItem : GrabbableObject
+{
+    public int shellsLoaded = 2;
+    public int gunCompatibleAmmoID;
+    public bool isReloading;
+}
+
+public class PatcherTool : GrabbableObject { }
+
+public class WalkieTalkie : GrabbableObject
+{
+    public override void Update() => base.Update();
+
+    public override void ItemActivate(bool used, bool buttonDown = true) => isBeingUsed = used;
+}
+
+public class StunGrenadeItem : GrabbableObject
+{
+    // enemies within 12 m are stunned; the local player within 11 m is flashed
+    public static void StunExplosion(Vector3 explosionPosition, float enemyStunTime)
+    {
+        foreach (EnemyAI enemy in FindObjectsByType<EnemyAI>(FindObjectsSortMode.None))
+            if (Vector3.Distance(enemy.transform.position, explosionPosition) < 12f) enemy.SetEnemyStunned(true, enemyStunTime);
+        PlayerControllerB local = GameNetworkManager.Instance.localPlayerController;
+        if (local != null && Vector3.Distance(local.transform.position, explosionPosition) < 11f)
+            HUDManager.Instance.flashFilter = 1f;
+    }
+}
+
+public class RadarBoosterItem : GrabbableObject
+{
+    public bool radarEnabled;
+    private int radarBoosterNameIndex = -1;
+
+    public override void Update() => base.Update();
+
+    public override void ItemActivate(bool used, bool buttonDown = true) => radarEnabled = used;
+
+    public override int GetItemDataToSave() => radarBoosterNameIndex;
+
+    public override void LoadItemSaveData(int saveData) => radarBoosterNameIndex = saveData;
+
+    public void Flash() => StunGrenadeItem.StunExplosion(transform.position, 1.75f);
+}
+
+namespace GameNetcodeStuff
+{
+    public class PlayerControllerB : NetworkBehaviour
+    {
+        public GrabbableObject[] ItemSlots = new GrabbableObject[4];
+        public GrabbableObject ItemOnlySlot;
+        public GrabbableObject currentlyHeldObjectServer;
+        public Light helmetLight;
+        public bool isInsideFactory, isInHangarShipRoom, isPlayerDead, speakingToWalkieTalkie;
+        public CharacterController thisController;
+
+        private void Awake() => thisController = gameObject.AddComponent<CharacterController>();
+    }
+}
