@@ -18,10 +18,7 @@ namespace BepInEx
         public string Name { get; }
     }
 
-    public static class Paths
-    {
-        public static string ConfigPath = Path.Combine("BepInEx", "config");
-    }
+    public static class Paths { public static string ConfigPath = Path.Combine("BepInEx", "config"); }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
@@ -39,49 +36,41 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-    public class ManualLogSource
+    public class ManualLogSource(string sourceName)
     {
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        public string SourceName { get; }
-
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName}] {data}");
+        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName}] {data}");
     }
 }
 
 namespace BepInEx.Configuration
 {
-    public class ConfigEntry<T>
+    public class ConfigEntry<T>(string section, string key, T defaultValue, string description)
     {
-        public ConfigEntry(string section, string key, T defaultValue, string description)
-        {
-            Section = section; Key = key; DefaultValue = defaultValue; Description = description; Value = defaultValue;
-        }
-        public string Section { get; }
-        public string Key { get; }
-        public T DefaultValue { get; }
-        public string Description { get; }
-        public T Value { get; set; }
+        public string Section => section;
+        public string Key => key;
+        public T DefaultValue => defaultValue;
+        public string Description => description;
+        public T Value { get; set; } = defaultValue;
     }
 
-    // Keeps the entries in the order they were bound and writes them all back on every bind.
+    // Reads the saved values when it opens, and writes every entry bound so far, in order, on each bind.
     public class ConfigFile
     {
-        private readonly List<(string section, string key, Func<object> value, object defaultValue, string description)> entries = new();
+        private readonly List<(string section, string key, string description, object defaultValue, Func<object> value)> entries = new();
         private readonly Dictionary<string, string> saved = new();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
             ConfigFilePath = configPath;
-            if (!File.Exists(configPath)) return;
             string section = "";
-            foreach (string line in File.ReadAllLines(configPath).Select(l => l.Trim()))
+            foreach (string line in File.Exists(configPath) ? File.ReadAllLines(configPath) : new string[0])
             {
                 if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (line.Contains('=') && !line.StartsWith("#"))
-                    saved[section + "\n" + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                else if (line.Contains(" = ") && !line.StartsWith("#"))
+                    saved[section + "/" + line.Substring(0, line.IndexOf(" = "))] = line.Substring(line.IndexOf(" = ") + 3);
             }
         }
 
@@ -90,12 +79,9 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T>(section, key, defaultValue, description);
-            if (saved.TryGetValue(section + "\n" + key, out string text))
-            {
-                try { entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
-                catch (FormatException) { }
-            }
-            entries.Add((section, key, () => entry.Value, defaultValue, description));
+            if (saved.TryGetValue(section + "/" + key, out string text))
+                entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+            entries.Add((section, key, description, defaultValue, () => entry.Value));
             Save();
             return entry;
         }
@@ -103,16 +89,11 @@ namespace BepInEx.Configuration
         public void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
-            using var writer = new StreamWriter(ConfigFilePath);
-            foreach (var group in entries.GroupBy(e => e.section))
+            File.WriteAllLines(ConfigFilePath, entries.GroupBy(e => e.section).SelectMany(group => group.SelectMany(e => new[]
             {
-                writer.WriteLine($"[{group.Key}]\n");
-                foreach (var e in group)
-                {
-                    writer.WriteLine($"## {e.description}\n# Setting type: {e.defaultValue.GetType().Name}");
-                    writer.WriteLine($"# Default value: {Text(e.defaultValue)}\n{e.key} = {Text(e.value())}\n");
-                }
-            }
+                $"## {e.description}", $"# Setting type: {e.defaultValue.GetType().Name}",
+                $"# Default value: {Text(e.defaultValue)}", $"{e.key} = {Text(e.value())}", ""
+            }).Prepend("").Prepend($"[{group.Key}]")));
         }
 
         private static string Text(object value)

@@ -1,6 +1,6 @@
 // Stand-in for Lethal Company's own classes: the fields and methods the plug-in reads or patches, each doing
-// a plain version of the game's work, with the game's constants where the plug-in's patches look for them.
-// Constants stay inside the patched methods (no lambdas there), as they are in the game's code.
+// a plain version of the game's work, with the game's constants where the plug-in's patches look for them
+// (inside the patched methods, no lambdas there, as in the game's code). Enemies are hit or stunned by distance.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,59 +12,40 @@ public class Item
 {
     public string itemName;
     public GameObject spawnPrefab;
-    public bool saveItemVariable;
-    public bool requiresBattery;
+    public bool saveItemVariable, requiresBattery;
     public float batteryUsage = 100f;
 }
 
-public class AllItemsList
-{
-    public List<Item> itemsList = new List<Item>();
-}
-
-public class Battery
-{
-    public float charge = 1f;
-    public bool empty;
-}
-
-public class SelectableLevel
-{
-    public bool planetHasTime;
-}
-
+public class AllItemsList { public List<Item> itemsList = new List<Item>(); }
+public class Battery { public float charge = 1f; public bool empty; }
+public class SelectableLevel { public bool planetHasTime; }
 public class ScanNodeProperties : MonoBehaviour { }
-
+public class Animator : Behaviour { public float speed = 1f; }
 public enum ScreenShakeType { Small, Big, Long, VeryStrong }
 
 public class GrabbableObject : NetworkBehaviour
 {
     public Item itemProperties;
     public PlayerControllerB playerHeldBy;
-    public bool isHeld, isPocketed, isBeingUsed;
+    public bool isHeld, isPocketed, isBeingUsed, isInShipRoom, isInElevator, deactivated;
     public Battery insertedBattery;
-    public bool isInShipRoom, isInElevator, deactivated;
     public float useCooldown, currentUseCooldown;
 
     public virtual void Update()
     {
         if (currentUseCooldown >= 0f) currentUseCooldown -= Time.deltaTime;
-        if (isBeingUsed && itemProperties.requiresBattery && insertedBattery != null && !insertedBattery.empty)
+        if (!isBeingUsed || !itemProperties.requiresBattery || insertedBattery == null || insertedBattery.empty) return;
+        insertedBattery.charge -= Time.deltaTime / itemProperties.batteryUsage;
+        if (insertedBattery.charge <= 0f)
         {
-            insertedBattery.charge -= Time.deltaTime / itemProperties.batteryUsage;
-            if (insertedBattery.charge <= 0f)
-            {
-                insertedBattery.charge = 0f;
-                insertedBattery.empty = true;
-                isBeingUsed = false;
-            }
+            insertedBattery.charge = 0f;
+            insertedBattery.empty = true;
+            isBeingUsed = false;
         }
     }
 
     public virtual int GetItemDataToSave() => 0;
-
     public virtual void LoadItemSaveData(int saveData) { }
-
     public virtual void ItemActivate(bool used, bool buttonDown = true) { }
 
     // the use button: waits out the cooldown, then activates
@@ -93,7 +74,6 @@ public class StartOfRound : NetworkBehaviour
     public PlayerControllerB localPlayerController;
 
     public void Awake() => Instance = this;
-
     public void Start() { }
 
     // spawns the saved ship items; each item whose saveItemVariable is set takes the next saved int
@@ -101,10 +81,9 @@ public class StartOfRound : NetworkBehaviour
     {
         string saveFile = GameNetworkManager.Instance.currentSaveFileName;
         if (!ES3.KeyExists("shipGrabbableItemIDs", saveFile)) return;
-        int[] ids = ES3.Load<int[]>("shipGrabbableItemIDs", saveFile);
         int[] saveData = ES3.KeyExists("shipItemSaveData", saveFile) ? ES3.Load<int[]>("shipItemSaveData", saveFile) : new int[0];
         int next = 0;
-        foreach (int id in ids)
+        foreach (int id in ES3.Load<int[]>("shipGrabbableItemIDs", saveFile))
         {
             if (id < 0 || id >= allItemsList.itemsList.Count) continue;
             var item = Instantiate(allItemsList.itemsList[id].spawnPrefab).GetComponent<GrabbableObject>();
@@ -144,10 +123,7 @@ public class RoundManager : NetworkBehaviour
     {
         if (!IsServer) return;
         foreach (GrabbableObject item in FindObjectsByType<GrabbableObject>(FindObjectsSortMode.None))
-        {
-            if (despawnAllItems || (!item.isHeld && !item.isInShipRoom) || item.deactivated)
-                item.NetworkObject.Despawn();
-        }
+            if (despawnAllItems || (!item.isHeld && !item.isInShipRoom) || item.deactivated) item.NetworkObject.Despawn();
     }
 }
 
@@ -160,27 +136,19 @@ public class HUDManager : NetworkBehaviour
     private void Awake() => Instance = this;
 
     public void DisplayTip(string headerText, string bodyText, bool isWarning = false, bool useSave = false, string prefsKey = "LC_Tip1")
-    {
-        tipsShown.Add(headerText + ": " + bodyText);
-        System.Console.WriteLine($"[tip] {headerText}: {bodyText}");
-    }
+        => tipsShown.Add(headerText + ": " + bodyText);
 
     public void ShakeCamera(ScreenShakeType shakeType) { }
 }
 
-public class EnemyType
-{
-    public bool canDie = true;
-    public bool canBeStunned = true;
-}
+public class EnemyType { public bool canDie = true, canBeStunned = true; }
 
 public class EnemyAI : NetworkBehaviour
 {
     public EnemyType enemyType = new EnemyType();
     public int enemyHP = 3;
     public bool isEnemyDead;
-    public float stunNormalizedTimer = -1f;
-    public float postStunInvincibilityTimer;
+    public float stunNormalizedTimer = -1f, postStunInvincibilityTimer;
 
     public virtual void Update()
     {
@@ -206,10 +174,25 @@ public class EnemyAI : NetworkBehaviour
         }
     }
 
-    // the living enemies around a point, nearest first
+    // the living enemies within a distance, nearest first
     public static List<EnemyAI> Near(Vector3 position, float radius)
         => FindObjectsByType<EnemyAI>(FindObjectsSortMode.None).Where(e => !e.isEnemyDead && Vector3.Distance(e.transform.position, position) <= radius)
             .OrderBy(e => Vector3.Distance(e.transform.position, position)).ToList();
+}
+
+public interface IShockableWithGun
+{
+    void ShockWithGun(PlayerControllerB shockedByPlayer);
+    void StopShockingWithGun();
+    Vector3 GetShockablePosition();
+}
+
+public class EnemyAICollisionDetect : MonoBehaviour, IShockableWithGun
+{
+    public EnemyAI mainScript;
+    public void ShockWithGun(PlayerControllerB shockedByPlayer) => mainScript.SetEnemyStunned(true, 0.25f, shockedByPlayer);
+    public void StopShockingWithGun() { }
+    public Vector3 GetShockablePosition() => transform.position;
 }
 
 public class FlashlightItem : GrabbableObject
@@ -229,8 +212,7 @@ public class FlashlightItem : GrabbableObject
 
 public class DoorLock : NetworkBehaviour
 {
-    public float maxTimeLeft = 60f;
-    public float lockPickTimeLeft = 60f;
+    public float maxTimeLeft = 60f, lockPickTimeLeft = 60f;
     public bool isLocked = true;
 }
 
@@ -268,24 +250,21 @@ public class JetpackItem : GrabbableObject
     private bool jetpackActivated;
     private Vector3 forces;
 
-    public override void ItemActivate(bool used, bool buttonDown = true)
-    {
-        jetpackActivated = buttonDown;
-        isBeingUsed = buttonDown;
-    }
+    public override void ItemActivate(bool used, bool buttonDown = true) => isBeingUsed = jetpackActivated = buttonDown;
 
-    // thrust lifts the holder; the ground is at height 0
+    // thrust lifts the holder against gravity; the ground is at height 0, and falling at it too fast kills
     public override void Update()
     {
         base.Update();
         if (playerHeldBy == null) return;
-        if (jetpackActivated) forces += Vector3.up * (jetpackAcceleration * Time.deltaTime);
-        else forces -= Vector3.up * (9.81f * Time.deltaTime);
-        playerHeldBy.transform.position += forces * Time.deltaTime;
-        playerHeldBy.thisController.isGrounded = playerHeldBy.transform.position.y <= 0f;
+        forces += Vector3.up * ((jetpackActivated ? jetpackAcceleration : -9.81f) * Time.deltaTime);
+        Transform holder = playerHeldBy.transform;
+        if (forces.y < 0f && forces.magnitude - holder.position.y > 50f) playerHeldBy.isPlayerDead = true;
+        holder.position += forces * Time.deltaTime;
+        playerHeldBy.thisController.isGrounded = holder.position.y <= 0f;
         if (playerHeldBy.thisController.isGrounded)
         {
-            playerHeldBy.transform.position = new Vector3(playerHeldBy.transform.position.x, 0f, playerHeldBy.transform.position.z);
+            holder.position = new Vector3(holder.position.x, 0f, holder.position.z);
             forces = Vector3.zero;
         }
     }
@@ -300,14 +279,14 @@ public class KnifeItem : GrabbableObject
 
     public override void ItemActivate(bool used, bool buttonDown = true) => HitKnife();
 
+    // hits the nearest enemy within 0.75 m, at most once every 0.43 s
     public void HitKnife(bool cancel = false)
     {
         if (cancel || Time.realtimeSinceStartup - timeAtLastDamageDealt <= 0.43f) return;
-        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 0.75f))
+        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 0.75f).Take(1))
         {
             timeAtLastDamageDealt = Time.realtimeSinceStartup;
             enemy.HitEnemy(knifeHitForce, playerHeldBy, true);
-            return;
         }
     }
 }
@@ -317,26 +296,115 @@ public class Shovel : GrabbableObject
     public int shovelHitForce = 1;
     public AudioSource shovelAudio;
     public AudioClip[] hitSFX = new AudioClip[0];
+    public bool reelingUp;
+
+    public override void ItemActivate(bool used, bool buttonDown = true)
+    {
+        if (!reelingUp && (reelingUp = true)) StartCoroutine(reelUpShovel());
+    }
+
+    private IEnumerator reelUpShovel()
+    {
+        yield return new WaitForSeconds(0.35f);
+        yield return new WaitForSeconds(0.13f); // the swing
+        HitShovel(!isHeld);
+        yield return new WaitForSeconds(0.3f);
+        reelingUp = false;
+    }
+
+    // hits every enemy within 1.5 m
+    public void HitShovel(bool cancel = false)
+    {
+        if (cancel) return;
+        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 1.5f)) enemy.HitEnemy(shovelHitForce, playerHeldBy, true);
+    }
 }
 
-public class GunAmmo : GrabbableObject
-{
-    public int ammoType;
-}
+public class GunAmmo : GrabbableObject { public int ammoType; }
 
 public class ShotgunItem : GrabbableObject
 {
-    public int shellsLoaded = 2;
-    public int gunCompatibleAmmoID;
+    public int shellsLoaded = 2, gunCompatibleAmmoID;
     public bool isReloading;
+    public Animator gunAnimator;
+
+    public override void ItemActivate(bool used, bool buttonDown = true)
+    {
+        if (shellsLoaded > 0) ShootGun(HolderPosition, Vector3.zero);
+    }
+
+    // uses a shell and hits every enemy within 15 m: force 5 under 3.7 m, 3 under 6 m, else 2
+    public void ShootGun(Vector3 shotgunPosition, Vector3 shotgunForward)
+    {
+        shellsLoaded = Mathf.Clamp(shellsLoaded - 1, 0, 2);
+        foreach (EnemyAI enemy in EnemyAI.Near(shotgunPosition, 15f))
+        {
+            float distance = Vector3.Distance(enemy.transform.position, shotgunPosition);
+            enemy.HitEnemy(distance < 3.7f ? 5 : distance < 6f ? 3 : 2, playerHeldBy, true);
+        }
+    }
+
+    public void StartReloadGun()
+    {
+        if (isReloading || shellsLoaded >= 2) return;
+        isReloading = true;
+        StartCoroutine(reloadGunAnimation());
+    }
+
+    private IEnumerator reloadGunAnimation()
+    {
+        yield return new WaitForSeconds(0.3f);
+        yield return new WaitForSeconds(0.95f);
+        yield return new WaitForSeconds(0.95f);
+        shellsLoaded++;
+        yield return new WaitForSeconds(0.45f);
+        isReloading = false;
+    }
 }
 
-public class PatcherTool : GrabbableObject { }
+public class PatcherTool : GrabbableObject
+{
+    public bool isShocking;
+    public IShockableWithGun shockedTargetScript;
+    public float timeSpentShocking;
+
+    // the button locks on to a shockable target in range; letting go or losing it ends the zap
+    public override void ItemActivate(bool used, bool buttonDown = true)
+    {
+        if (!buttonDown) StopShocking();
+        else foreach (EnemyAICollisionDetect target in FindObjectsByType<EnemyAICollisionDetect>(FindObjectsSortMode.None))
+        {
+            if (isShocking || !GunMeetsConditionsToShock(playerHeldBy, target.GetShockablePosition())) continue;
+            shockedTargetScript = target;
+            isShocking = isBeingUsed = true;
+            target.ShockWithGun(playerHeldBy);
+        }
+    }
+
+    public bool GunMeetsConditionsToShock(PlayerControllerB playerUsingGun, Vector3 targetPosition, float maxAngle = 80f)
+        => Vector3.Distance(playerUsingGun.transform.position, targetPosition) < 13f;
+
+    // the beam gets harder to hold the longer it runs, and breaks at 1
+    public override void Update()
+    {
+        base.Update();
+        if (!isShocking) return;
+        timeSpentShocking += Time.deltaTime / 8f;
+        if (timeSpentShocking >= 1f || !GunMeetsConditionsToShock(playerHeldBy, shockedTargetScript.GetShockablePosition())) StopShocking();
+    }
+
+    private void StopShocking()
+    {
+        shockedTargetScript?.StopShockingWithGun();
+        shockedTargetScript = null;
+        isShocking = isBeingUsed = false;
+        timeSpentShocking = 0f;
+    }
+}
 
 public class WalkieTalkie : GrabbableObject
 {
     public override void Update() => base.Update();
-
     public override void ItemActivate(bool used, bool buttonDown = true) => isBeingUsed = used;
 }
 
@@ -348,8 +416,7 @@ public class StunGrenadeItem : GrabbableObject
         foreach (EnemyAI enemy in FindObjectsByType<EnemyAI>(FindObjectsSortMode.None))
             if (Vector3.Distance(enemy.transform.position, explosionPosition) < 12f) enemy.SetEnemyStunned(true, enemyStunTime);
         PlayerControllerB local = GameNetworkManager.Instance.localPlayerController;
-        if (local != null && Vector3.Distance(local.transform.position, explosionPosition) < 11f)
-            HUDManager.Instance.flashFilter = 1f;
+        if (local != null && Vector3.Distance(local.transform.position, explosionPosition) < 11f) HUDManager.Instance.flashFilter = 1f;
     }
 }
 
@@ -359,13 +426,9 @@ public class RadarBoosterItem : GrabbableObject
     private int radarBoosterNameIndex = -1;
 
     public override void Update() => base.Update();
-
     public override void ItemActivate(bool used, bool buttonDown = true) => radarEnabled = used;
-
     public override int GetItemDataToSave() => radarBoosterNameIndex;
-
     public override void LoadItemSaveData(int saveData) => radarBoosterNameIndex = saveData;
-
     public void Flash() => StunGrenadeItem.StunExplosion(transform.position, 1.75f);
 }
 
@@ -374,8 +437,7 @@ namespace GameNetcodeStuff
     public class PlayerControllerB : NetworkBehaviour
     {
         public GrabbableObject[] ItemSlots = new GrabbableObject[4];
-        public GrabbableObject ItemOnlySlot;
-        public GrabbableObject currentlyHeldObjectServer;
+        public GrabbableObject ItemOnlySlot, currentlyHeldObjectServer;
         public Light helmetLight;
         public bool isInsideFactory, isInHangarShipRoom, isPlayerDead, speakingToWalkieTalkie;
         public CharacterController thisController;

@@ -1,11 +1,11 @@
 // Stand-in for Unity Netcode for GameObjects. One process plays every peer: NetworkManager.Singleton's
 // LocalClientId says whose side runs now, and a named message runs the handler registered under its name
 // with LocalClientId set to the receiver. A peer does not receive its own message.
+// `ConnectClient` is the stand-in's own: a client joins.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Unity.Collections;
 using UnityEngine;
 
 namespace Unity.Collections
@@ -15,13 +15,14 @@ namespace Unity.Collections
 
 namespace Unity.Netcode
 {
-    public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
+    public enum NetworkDelivery { Unreliable, Reliable, ReliableSequenced }
+
+    public delegate void HandleNamedMessageDelegate(ulong senderClientId, FastBufferReader messagePayload);
 
     public class NetworkManager
     {
         public const ulong ServerClientId = 0;
         public static NetworkManager Singleton { get; private set; }
-
         private readonly List<ulong> connected = new List<ulong>();
         internal ulong nextObjectId = 1;
 
@@ -31,8 +32,6 @@ namespace Unity.Netcode
         public ulong LocalClientId { get; set; }
         public bool IsListening { get; private set; }
         public bool IsServer => IsListening && LocalClientId == ServerClientId;
-        public bool IsHost => IsServer;
-        public bool IsClient => IsListening;
         public IReadOnlyList<ulong> ConnectedClientsIds => connected;
         public event Action<ulong> OnClientConnectedCallback;
 
@@ -40,20 +39,16 @@ namespace Unity.Netcode
         {
             Singleton = this;
             IsListening = true;
-            LocalClientId = ServerClientId;
-            connected.Add(ServerClientId);
+            connected.Add(LocalClientId = ServerClientId);
             return true;
         }
 
-        // the stand-in's own: a client joins, and the server hears of it
         public void ConnectClient(ulong clientId)
         {
             connected.Add(clientId);
             OnClientConnectedCallback?.Invoke(clientId);
         }
     }
-
-    public delegate void HandleNamedMessageDelegate(ulong senderClientId, FastBufferReader messagePayload);
 
     public class CustomMessagingManager
     {
@@ -65,38 +60,33 @@ namespace Unity.Netcode
         public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) => handlers[name] = callback;
         public void UnregisterNamedMessageHandler(string name) => handlers.Remove(name);
 
-        public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream,
-            NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
+        public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream, NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
         {
             ulong sender = manager.LocalClientId;
             if (clientId == sender || !handlers.TryGetValue(messageName, out var handler)) return;
             manager.LocalClientId = clientId;
-            try { handler(sender, new FastBufferReader(messageStream.bytes.ToArray())); }
+            try { handler(sender, new FastBufferReader { bytes = messageStream.bytes.ToArray() }); }
             finally { manager.LocalClientId = sender; }
         }
 
-        public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream,
-            NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
+        public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream, NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
         {
-            foreach (ulong clientId in manager.ConnectedClientsIds.ToList())
-                SendNamedMessage(messageName, clientId, messageStream, networkDelivery);
+            foreach (ulong clientId in manager.ConnectedClientsIds.ToList()) SendNamedMessage(messageName, clientId, messageStream, networkDelivery);
         }
     }
 
-    public struct FastBufferWriter : IDisposable
+    public struct FastBufferWriter(int size, Collections.Allocator allocator) : IDisposable
     {
-        internal List<byte> bytes;
-        public FastBufferWriter(int size, Allocator allocator, int maxSize = -1) { bytes = new List<byte>(size); }
-        public void WriteValueSafe<T>(in T value) where T : unmanaged
-            => bytes.AddRange(MemoryMarshal.AsBytes(MemoryMarshal.CreateReadOnlySpan(in value, 1)).ToArray());
+        internal readonly List<byte> bytes = new List<byte>(size);
+        public void WriteValueSafe<T>(in T value) where T : unmanaged => bytes.AddRange(MemoryMarshal.AsBytes(new[] { value }.AsSpan()).ToArray());
         public void Dispose() { }
     }
 
     public struct FastBufferReader
     {
-        private readonly byte[] bytes;
+        internal byte[] bytes;
         private int position;
-        internal FastBufferReader(byte[] bytes) { this.bytes = bytes; position = 0; }
+
         public void ReadValueSafe<T>(out T value) where T : unmanaged
         {
             value = MemoryMarshal.Read<T>(bytes.AsSpan(position));
@@ -127,7 +117,7 @@ namespace Unity.Netcode
     {
         public NetworkObject NetworkObject => GetComponent<NetworkObject>();
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
-        public ulong NetworkObjectId => NetworkObject != null ? NetworkObject.NetworkObjectId : 0;
+        public ulong NetworkObjectId => IsSpawned ? NetworkObject.NetworkObjectId : 0;
         public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
         public bool IsOwner => IsSpawned && NetworkObject.OwnerClientId == NetworkManager.Singleton.LocalClientId;
     }

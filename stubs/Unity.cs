@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine: an in-process scene of GameObjects and components, a frame step, and the
-// value types the plug-in uses. No renderer, physics or audio: lights, materials and sounds only hold values.
-// `Frame.Step` is the stand-in's own: the host calls it where Unity's player loop would run a frame.
+// Stand-in for the Unity engine: an in-process scene of GameObjects and components, a frame step, IMGUI and
+// the Input System's keyboard as values. No renderer, physics or audio: lights, materials and sounds hold values.
+// `Frame.Step`, `GUI.drawn` and `KeyControl.Press` are the stand-in's own: the host runs frames, reads what
+// was drawn and presses keys through them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,15 +27,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            if (obj is GameObject gameObject)
-            {
-                GameObject.live.Remove(gameObject);
-                gameObject.components.ToList().ForEach(Destroy);
-            }
-            else if (obj is Component component && component.gameObject.components.Remove(component))
-            {
-                (component as MonoBehaviour)?.Send("OnDestroy");
-            }
+            if (obj is GameObject gameObject && GameObject.live.Remove(gameObject)) gameObject.components.ToList().ForEach(Destroy);
+            else if (obj is Component component && component.gameObject.components.Remove(component)) (component as MonoBehaviour)?.Send("OnDestroy");
         }
 
         // copies every component's fields, then wakes the copy
@@ -100,20 +94,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
-    public class Transform : Component
-    {
-        public Vector3 position;
-    }
+    public class Transform : Component { public Vector3 position; }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { public bool enabled = true; }
 
     public class WaitForSeconds
     {
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
         internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
     public class MonoBehaviour : Behaviour
@@ -123,18 +111,12 @@ namespace UnityEngine
 
         internal void Wake()
         {
-            if (awake) return;
-            awake = true;
-            Send("Awake");
+            if (!awake && (awake = true)) Send("Awake");
         }
 
         internal void Send(string message)
         {
-            if (message == "Update" && !started)
-            {
-                started = true;
-                Send("Start");
-            }
+            if (message == "Update" && !started && (started = true)) Send("Start");
             try { GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null); }
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
@@ -142,8 +124,7 @@ namespace UnityEngine
         // runs to the first yield now, then on from the frame its wait is over
         public void StartCoroutine(IEnumerator routine)
         {
-            if (routine.MoveNext())
-                routines.Add((routine, Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f), Time.frameCount));
+            if (routine.MoveNext()) routines.Add((routine, Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f), Time.frameCount));
         }
 
         internal void RunCoroutines()
@@ -202,33 +183,22 @@ namespace UnityEngine
     {
         private static readonly System.Random random = new System.Random();
         public static float value => (float)random.NextDouble();
-        public static float Range(float min, float max) => min + value * (max - min);
         public static int Range(int min, int max) => random.Next(min, max);
     }
 
-    public struct Color
+    public record struct Color(float r, float g, float b, float a = 1f)
     {
-        public float r, g, b, a;
-        public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f);
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
         public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
-        public override string ToString() => $"RGBA({r:0.###}, {g:0.###}, {b:0.###}, {a:0.###})";
+        public static Color Lerp(Color x, Color y, float t) => x + (y + x * -1f) * Mathf.Clamp01(t);
     }
 
-    public struct Vector3
+    public record struct Vector3(float x, float y, float z)
     {
-        public float x, y, z;
-        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -242,34 +212,22 @@ namespace UnityEngine
         public static int PropertyToID(string name) => ids.TryGetValue(name, out int id) ? id : ids[name] = ids.Count + 1;
     }
 
-    // holds the colour properties its shader has
+    // holds the colour properties its shader has, white at first
     public class Material : Object
     {
         private readonly Dictionary<int, Color> colours = new Dictionary<int, Color>();
-        public Material(params string[] colourProperties)
-        {
-            foreach (string property in colourProperties) colours[Shader.PropertyToID(property)] = Color.white;
-        }
+        public Material(params string[] colourProperties) { foreach (string p in colourProperties) colours[Shader.PropertyToID(p)] = Color.white; }
         public bool HasProperty(int nameID) => colours.ContainsKey(nameID);
         public Color GetColor(int nameID) => colours[nameID];
         public void SetColor(int nameID, Color value) => colours[nameID] = value;
     }
 
-    public class Renderer : Component
-    {
-        public Material[] materials = new Material[0];
-    }
-
+    public class Renderer : Component { public Material[] materials = new Material[0]; }
     public class MeshRenderer : Renderer { }
-
     public class SkinnedMeshRenderer : Renderer { }
-
-    public class Light : Behaviour
-    {
-        public float intensity = 1f, range = 10f, spotAngle = 30f;
-    }
-
+    public class Light : Behaviour { public float intensity = 1f, range = 10f, spotAngle = 30f; }
     public class AudioClip : Object { }
+    public class CharacterController : Component { public bool isGrounded = true; }
 
     public class AudioSource : Behaviour
     {
@@ -277,25 +235,9 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) { }
     }
 
-    public class CharacterController : Component
-    {
-        public bool isGrounded = true;
-    }
-}
+    public record struct Rect(float x, float y, float width, float height);
 
-namespace UnityEngine
-{
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
-
-    public class GUIStyle
-    {
-        public int fontSize;
-        public bool richText;
-    }
+    public class GUIStyle { public int fontSize; }
 
     // IMGUI: keeps what the last frame's OnGUI drew, as text
     public static class GUI
@@ -303,9 +245,8 @@ namespace UnityEngine
         internal static readonly List<string> labels = new List<string>();
         public static IReadOnlyList<string> drawn => labels;
         public static Color color = Color.white;
-
         public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
-        public static void Box(Rect position, string text) => labels.Add($"[box {position.width:0.#}]");
+        public static void Box(Rect position, string text) => labels.Add($"[bar {position.width:0.#}]");
     }
 }
 
@@ -314,17 +255,14 @@ namespace UnityEngine.InputSystem
     public class KeyControl
     {
         public bool wasPressedThisFrame { get; private set; }
-        // the host presses a key for the next frame
-        public void Press() => wasPressedThisFrame = true;
+        public void Press() => wasPressedThisFrame = true; // for the next frame
         internal void Release() => wasPressedThisFrame = false;
     }
 
     public class Keyboard
     {
         public static Keyboard current { get; } = new Keyboard();
-        public KeyControl pageUpKey { get; } = new KeyControl();
-        public KeyControl pageDownKey { get; } = new KeyControl();
-        public KeyControl homeKey { get; } = new KeyControl();
+        public readonly KeyControl pageUpKey = new KeyControl(), pageDownKey = new KeyControl(), homeKey = new KeyControl();
         internal void Release() { pageUpKey.Release(); pageDownKey.Release(); homeKey.Release(); }
     }
 }
