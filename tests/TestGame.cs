@@ -36,7 +36,7 @@ namespace LethalGearLeveling.Tests
             }
 
             new NetworkManager().StartHost();
-            new GameObject().AddComponent<GameNetworkManager>().currentSaveFileName = Path.GetTempFileName();
+            new GameObject().AddComponent<GameNetworkManager>().currentSaveFileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             new GameObject().AddComponent<HUDManager>();
             new GameObject().AddComponent<RoundManager>();
             Round = new GameObject().AddComponent<StartOfRound>();
@@ -64,10 +64,9 @@ namespace LethalGearLeveling.Tests
 
         protected T Spawn<T>(float xp = 0f, bool held = true) where T : GrabbableObject
         {
-            GameObject gameObject = new GameObject(typeof(T).Name);
-            gameObject.AddComponent<NetworkObject>().Spawn();
-            T item = gameObject.AddComponent<T>();
-            item.itemProperties = new Item { itemName = typeof(T).Name, requiresBattery = true };
+            Item properties = Round.allItemsList.itemsList.Find(x => x.spawnPrefab.GetComponent<T>() != null) ?? Prefab<T>();
+            T item = UnityEngine.Object.Instantiate(properties.spawnPrefab).GetComponent<T>();
+            item.NetworkObject.Spawn();
             item.insertedBattery = new Battery();
             if (held)
             {
@@ -79,10 +78,23 @@ namespace LethalGearLeveling.Tests
             return item;
         }
 
-        protected static EnemyAI Enemy(int hp)
+        // an inactive GameObject, as the game's item prefabs are
+        protected static Item Prefab<T>(bool saves = false) where T : GrabbableObject
+        {
+            GameObject prefab = new GameObject(typeof(T).Name);
+            prefab.SetActive(false);
+            prefab.AddComponent<NetworkObject>();
+            return prefab.AddComponent<T>().itemProperties = new Item
+            {
+                itemName = typeof(T).Name, spawnPrefab = prefab, saveItemVariable = saves, requiresBattery = true
+            };
+        }
+
+        protected static EnemyAI Enemy(int hp, float x = 0f)
         {
             EnemyAI enemy = new GameObject("Enemy").AddComponent<EnemyAI>();
             enemy.enemyHP = hp;
+            enemy.transform.position = new Vector3(x, 0f, 0f);
             return enemy;
         }
 
