@@ -91,9 +91,8 @@ namespace BepInEx.Configuration
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
             File.WriteAllLines(ConfigFilePath, entries.GroupBy(e => e.section).SelectMany(group => group.SelectMany(e => new[]
             {
-                $"## {e.description}", $"# Setting type: {e.defaultValue.GetType().Name}",
-                $"# Default value: {Text(e.defaultValue)}", $"{e.key} = {Text(e.value())}", ""
-            }).Prepend("").Prepend($"[{group.Key}]")));
+                $"## {e.description}", $"# Default value: {Text(e.defaultValue)}", $"{e.key} = {Text(e.value())}", ""
+            }).Prepend($"[{group.Key}]")));
         }
 
         private static string Text(object value)

@@ -1,6 +1,5 @@
-// Stand-in for Lethal Company's own classes: the fields and methods the plug-in reads or patches, each doing
-// a plain version of the game's work, with the game's constants where the plug-in's patches look for them
-// (inside the patched methods, no lambdas there, as in the game's code). Enemies are hit or stunned by distance.
+// Stand-in for Lethal Company's classes: what the plug-in reads or patches, doing a plain version of the game's
+// work, with the game's constants inside the patched methods. Enemies are hit or stunned by distance.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,38 +20,27 @@ public class Battery { public float charge = 1f; public bool empty; }
 public class SelectableLevel { public bool planetHasTime; }
 public class ScanNodeProperties : MonoBehaviour { }
 public class Animator : Behaviour { public float speed = 1f; }
-public enum ScreenShakeType { Small, Big, Long, VeryStrong }
+public enum ScreenShakeType { Small, Big }
 
 public class GrabbableObject : NetworkBehaviour
 {
     public Item itemProperties;
     public PlayerControllerB playerHeldBy;
-    public bool isHeld, isPocketed, isBeingUsed, isInShipRoom, isInElevator, deactivated;
+    public bool isHeld, isBeingUsed, isInShipRoom, deactivated;
     public Battery insertedBattery;
     public float useCooldown, currentUseCooldown;
 
     public virtual void Update()
     {
         if (currentUseCooldown >= 0f) currentUseCooldown -= Time.deltaTime;
-        if (!isBeingUsed || !itemProperties.requiresBattery || insertedBattery == null || insertedBattery.empty) return;
+        if (!isBeingUsed || !itemProperties.requiresBattery || insertedBattery == null) return;
         insertedBattery.charge -= Time.deltaTime / itemProperties.batteryUsage;
-        if (insertedBattery.charge <= 0f)
-        {
-            insertedBattery.charge = 0f;
-            insertedBattery.empty = true;
-            isBeingUsed = false;
-        }
+        if (insertedBattery.empty = insertedBattery.charge <= 0f) isBeingUsed = false;
     }
 
     public virtual int GetItemDataToSave() => 0;
     public virtual void LoadItemSaveData(int saveData) { }
     public virtual void ItemActivate(bool used, bool buttonDown = true) { }
-
-    // the use button: waits out the cooldown, then activates
-    public void UseItemOnClient(bool buttonDown = true)
-    {
-        if (!RequireCooldown()) ItemActivate(!isBeingUsed, buttonDown);
-    }
 
     public bool RequireCooldown()
     {
@@ -61,8 +49,6 @@ public class GrabbableObject : NetworkBehaviour
         currentUseCooldown = useCooldown;
         return false;
     }
-
-    protected Vector3 HolderPosition => playerHeldBy != null ? playerHeldBy.transform.position : transform.position;
 }
 
 public class StartOfRound : NetworkBehaviour
@@ -104,7 +90,7 @@ public class GameNetworkManager : MonoBehaviour
 
     public void SaveItemsInShip()
     {
-        var items = FindObjectsByType<GrabbableObject>(FindObjectsSortMode.InstanceID).Where(x => x.isInShipRoom && !x.deactivated).ToList();
+        var items = FindObjectsByType<GrabbableObject>(FindObjectsSortMode.None).Where(x => x.isInShipRoom && !x.deactivated).ToList();
         ES3.Save("shipGrabbableItemIDs", items.Select(x => StartOfRound.Instance.allItemsList.itemsList.IndexOf(x.itemProperties)).ToArray(), currentSaveFileName);
         ES3.Save("shipItemSaveData", items.Where(x => x.itemProperties.saveItemVariable).Select(x => x.GetItemDataToSave()).ToArray(), currentSaveFileName);
     }
@@ -165,25 +151,19 @@ public class EnemyAI : NetworkBehaviour
 
     public void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f, PlayerControllerB setStunnedByPlayer = null)
     {
-        if (isEnemyDead || !enemyType.canBeStunned) return;
-        if (!setToStunned) stunNormalizedTimer = 0f;
-        else if (postStunInvincibilityTimer < 0f)
-        {
-            stunNormalizedTimer = setToStunTime;
-            postStunInvincibilityTimer = 0.5f;
-        }
+        if (isEnemyDead || !enemyType.canBeStunned || postStunInvincibilityTimer >= 0f) return;
+        stunNormalizedTimer = setToStunTime;
+        postStunInvincibilityTimer = 0.5f;
     }
 
-    // the living enemies within a distance, nearest first
-    public static List<EnemyAI> Near(Vector3 position, float radius)
-        => FindObjectsByType<EnemyAI>(FindObjectsSortMode.None).Where(e => !e.isEnemyDead && Vector3.Distance(e.transform.position, position) <= radius)
-            .OrderBy(e => Vector3.Distance(e.transform.position, position)).ToList();
+    // the living enemies within a distance
+    public static IEnumerable<EnemyAI> Near(Vector3 position, float radius)
+        => FindObjectsByType<EnemyAI>(FindObjectsSortMode.None).Where(e => !e.isEnemyDead && Vector3.Distance(e.transform.position, position) <= radius);
 }
 
 public interface IShockableWithGun
 {
     void ShockWithGun(PlayerControllerB shockedByPlayer);
-    void StopShockingWithGun();
     Vector3 GetShockablePosition();
 }
 
@@ -191,7 +171,6 @@ public class EnemyAICollisionDetect : MonoBehaviour, IShockableWithGun
 {
     public EnemyAI mainScript;
     public void ShockWithGun(PlayerControllerB shockedByPlayer) => mainScript.SetEnemyStunned(true, 0.25f, shockedByPlayer);
-    public void StopShockingWithGun() { }
     public Vector3 GetShockablePosition() => transform.position;
 }
 
@@ -203,11 +182,7 @@ public class FlashlightItem : GrabbableObject
 
     public override void Update() => base.Update();
 
-    public override void ItemActivate(bool used, bool buttonDown = true)
-    {
-        isBeingUsed = used;
-        if (flashlightBulb != null) flashlightBulb.enabled = used;
-    }
+    public override void ItemActivate(bool used, bool buttonDown = true) => isBeingUsed = flashlightBulb.enabled = used;
 }
 
 public class DoorLock : NetworkBehaviour
@@ -231,17 +206,10 @@ public class LockPicker : GrabbableObject
     public override void Update()
     {
         base.Update();
-        if (!isPickingLock || currentlyPickingDoor == null) return;
-        currentlyPickingDoor.lockPickTimeLeft -= Time.deltaTime;
-        if (currentlyPickingDoor.lockPickTimeLeft <= 0f) FinishPickingLock();
+        if (isPickingLock && (currentlyPickingDoor.lockPickTimeLeft -= Time.deltaTime) <= 0f) FinishPickingLock();
     }
 
-    public void FinishPickingLock()
-    {
-        currentlyPickingDoor.isLocked = false;
-        isPickingLock = false;
-        currentlyPickingDoor = null;
-    }
+    public void FinishPickingLock() => isPickingLock = currentlyPickingDoor.isLocked = false;
 }
 
 public class JetpackItem : GrabbableObject
@@ -262,11 +230,7 @@ public class JetpackItem : GrabbableObject
         if (forces.y < 0f && forces.magnitude - holder.position.y > 50f) playerHeldBy.isPlayerDead = true;
         holder.position += forces * Time.deltaTime;
         playerHeldBy.thisController.isGrounded = holder.position.y <= 0f;
-        if (playerHeldBy.thisController.isGrounded)
-        {
-            holder.position = new Vector3(holder.position.x, 0f, holder.position.z);
-            forces = Vector3.zero;
-        }
+        if (playerHeldBy.thisController.isGrounded) forces = holder.position = Vector3.zero;
     }
 }
 
@@ -283,7 +247,7 @@ public class KnifeItem : GrabbableObject
     public void HitKnife(bool cancel = false)
     {
         if (cancel || Time.realtimeSinceStartup - timeAtLastDamageDealt <= 0.43f) return;
-        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 0.75f).Take(1))
+        foreach (EnemyAI enemy in EnemyAI.Near(playerHeldBy.transform.position, 0.75f).Take(1))
         {
             timeAtLastDamageDealt = Time.realtimeSinceStartup;
             enemy.HitEnemy(knifeHitForce, playerHeldBy, true);
@@ -316,7 +280,7 @@ public class Shovel : GrabbableObject
     public void HitShovel(bool cancel = false)
     {
         if (cancel) return;
-        foreach (EnemyAI enemy in EnemyAI.Near(HolderPosition, 1.5f)) enemy.HitEnemy(shovelHitForce, playerHeldBy, true);
+        foreach (EnemyAI enemy in EnemyAI.Near(playerHeldBy.transform.position, 1.5f)) enemy.HitEnemy(shovelHitForce, playerHeldBy, true);
     }
 }
 
@@ -327,11 +291,6 @@ public class ShotgunItem : GrabbableObject
     public int shellsLoaded = 2, gunCompatibleAmmoID;
     public bool isReloading;
     public Animator gunAnimator;
-
-    public override void ItemActivate(bool used, bool buttonDown = true)
-    {
-        if (shellsLoaded > 0) ShootGun(HolderPosition, Vector3.zero);
-    }
 
     // uses a shell and hits every enemy within 15 m: force 5 under 3.7 m, 3 under 6 m, else 2
     public void ShootGun(Vector3 shotgunPosition, Vector3 shotgunForward)
@@ -346,9 +305,7 @@ public class ShotgunItem : GrabbableObject
 
     public void StartReloadGun()
     {
-        if (isReloading || shellsLoaded >= 2) return;
-        isReloading = true;
-        StartCoroutine(reloadGunAnimation());
+        if (!isReloading && shellsLoaded < 2 && (isReloading = true)) StartCoroutine(reloadGunAnimation());
     }
 
     private IEnumerator reloadGunAnimation()
@@ -395,8 +352,6 @@ public class PatcherTool : GrabbableObject
 
     private void StopShocking()
     {
-        shockedTargetScript?.StopShockingWithGun();
-        shockedTargetScript = null;
         isShocking = isBeingUsed = false;
         timeSpentShocking = 0f;
     }

@@ -15,7 +15,7 @@ namespace Unity.Collections
 
 namespace Unity.Netcode
 {
-    public enum NetworkDelivery { Unreliable, Reliable, ReliableSequenced }
+    public enum NetworkDelivery { Reliable, ReliableSequenced }
 
     public delegate void HandleNamedMessageDelegate(ulong senderClientId, FastBufferReader messagePayload);
 
@@ -30,15 +30,15 @@ namespace Unity.Netcode
 
         public CustomMessagingManager CustomMessagingManager { get; }
         public ulong LocalClientId { get; set; }
-        public bool IsListening { get; private set; }
-        public bool IsServer => IsListening && LocalClientId == ServerClientId;
+        private bool listening;
+        public bool IsServer => listening && LocalClientId == ServerClientId;
         public IReadOnlyList<ulong> ConnectedClientsIds => connected;
         public event Action<ulong> OnClientConnectedCallback;
 
         public bool StartHost()
         {
             Singleton = this;
-            IsListening = true;
+            listening = true;
             connected.Add(LocalClientId = ServerClientId);
             return true;
         }

@@ -95,28 +95,20 @@ namespace LethalGearLeveling.Core
             }
             sendTimer = 0f;
 
-            using FastBufferWriter writer = new FastBufferWriter(4 + pendingXp.Count * 12, Allocator.Temp);
-            writer.WriteValueSafe(pendingXp.Count);
             foreach (KeyValuePair<ulong, float> entry in pendingXp)
             {
-                writer.WriteValueSafe(entry.Key);
-                writer.WriteValueSafe(entry.Value);
+                using FastBufferWriter writer = XpMessage(entry.Key, entry.Value, true);
+                Messaging.SendNamedMessage(addXpMessage, NetworkManager.ServerClientId, writer, NetworkDelivery.ReliableSequenced);
             }
             pendingXp.Clear();
-            Messaging.SendNamedMessage(addXpMessage, NetworkManager.ServerClientId, writer, NetworkDelivery.ReliableSequenced);
         }
 
         private static void OnAddXp(ulong senderClientId, FastBufferReader reader)
         {
-            if (!NetworkManager.Singleton.IsServer)
+            reader.ReadValueSafe(out ulong networkObjectId);
+            reader.ReadValueSafe(out float amount);
+            if (NetworkManager.Singleton.IsServer)
             {
-                return;
-            }
-            reader.ReadValueSafe(out int count);
-            for (int i = 0; i < count; i++)
-            {
-                reader.ReadValueSafe(out ulong networkObjectId);
-                reader.ReadValueSafe(out float amount);
                 ServerAddXp(networkObjectId, amount, true);
             }
         }
@@ -136,7 +128,7 @@ namespace LethalGearLeveling.Core
             {
                 return;
             }
-            foreach (KeyValuePair<ulong, float> entry in storedXp.ToList())
+            foreach (KeyValuePair<ulong, float> entry in storedXp)
             {
                 using FastBufferWriter writer = XpMessage(entry.Key, entry.Value, false);
                 Messaging.SendNamedMessage(setXpMessage, clientId, writer, NetworkDelivery.ReliableSequenced);

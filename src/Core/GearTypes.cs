@@ -1,5 +1,20 @@
 namespace LethalGearLeveling.Core
 {
+    // One kind per config section.
+    internal enum GearType
+    {
+        None,
+        Shovel,
+        Flashlight,
+        LockPicker,
+        Jetpack,
+        Shotgun,
+        Knife,
+        ZapGun,
+        RadarBooster,
+        WalkieTalkie
+    }
+
     internal static class GearTypes
     {
         private const int laserPointerTypeId = 2;

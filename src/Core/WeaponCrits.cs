@@ -36,22 +36,14 @@ namespace LethalGearLeveling.Core
             FieldInfo forceField, MethodInfo applyMethod, string weaponName)
         {
             List<CodeInstruction> original = instructions.ToList();
-            List<CodeInstruction> patched = new List<CodeInstruction>();
-            foreach (CodeInstruction instruction in original)
-            {
-                patched.Add(instruction);
-                if (instruction.LoadsField(forceField))
-                {
-                    patched.Add(new CodeInstruction(OpCodes.Ldarg_0));
-                    patched.Add(new CodeInstruction(OpCodes.Call, applyMethod));
-                }
-            }
-            if (patched.Count == original.Count)
+            if (!original.Any(x => x.LoadsField(forceField)))
             {
                 Plugin.logger.LogError($"Could not find the {weaponName}'s hit force; {weaponName} crits disabled");
                 return original;
             }
-            return patched;
+            return original.SelectMany(x => x.LoadsField(forceField)
+                ? new[] { x, new CodeInstruction(OpCodes.Ldarg_0), new CodeInstruction(OpCodes.Call, applyMethod) }
+                : new[] { x });
         }
 
         // A sharper hit sound, and a small camera shake for the local holder.

@@ -1,6 +1,8 @@
 using GameNetcodeStuff;
 using HarmonyLib;
 using LethalGearLeveling.Core;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace LethalGearLeveling.Patches
@@ -19,6 +21,16 @@ namespace LethalGearLeveling.Patches
             gear.baseJetpackAcceleration ??= __instance.jetpackAcceleration;
             __instance.jetpackAcceleration = gear.baseJetpackAcceleration.Value * GearStats.JetpackSpeed(__instance);
         }
+
+        // the impact speed past which a crash kills
+        [HarmonyPatch("Update")]
+        [HarmonyTranspiler]
+        private static IEnumerable<CodeInstruction> SaferCrash(IEnumerable<CodeInstruction> instructions, MethodBase original)
+        {
+            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(JetpackPatches), nameof(CrashThreshold)), 50f);
+        }
+
+        public static float CrashThreshold(float vanilla, JetpackItem jetpack) => GearStats.JetpackCrashThreshold(jetpack);
 
         [HarmonyPatch("Update")]
         [HarmonyPostfix]

@@ -1,6 +1,7 @@
 using HarmonyLib;
 using LethalGearLeveling.Core;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;
 
@@ -10,6 +11,7 @@ namespace LethalGearLeveling.Patches
     internal static class KnifePatches
     {
         private const float vanillaDamageInterval = 0.43f;
+        private const float vanillaReach = 0.75f;
 
         private static KnifeItem stabbingKnife;
         private static int stabCrits;
@@ -50,6 +52,17 @@ namespace LethalGearLeveling.Patches
                 AccessTools.Method(typeof(KnifePatches), nameof(ApplyCrit)),
                 "knife");
         }
+
+        [HarmonyPatch("HitKnife")]
+        [HarmonyTranspiler]
+        private static IEnumerable<CodeInstruction> FasterLongerStab(IEnumerable<CodeInstruction> instructions, MethodBase original)
+        {
+            instructions = VanillaConstants.Scale(instructions, original,
+                AccessTools.Method(typeof(KnifePatches), nameof(ScaleInterval)), vanillaDamageInterval);
+            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(KnifePatches), nameof(Reach)), vanillaReach);
+        }
+
+        public static float Reach(float vanilla, KnifeItem knife) => GearStats.KnifeReach(knife);
 
         public static int ApplyCrit(int force, KnifeItem knife)
         {
