@@ -243,7 +243,7 @@ public class KnifeItem : GrabbableObject
 
     public override void ItemActivate(bool used, bool buttonDown = true) => HitKnife();
 
-    // hits the nearest enemy within 0.75 m, at most once every 0.43 s
+    // hits one enemy within 0.75 m, at most once every 0.43 s
     public void HitKnife(bool cancel = false)
     {
         if (cancel || Time.realtimeSinceStartup - timeAtLastDamageDealt <= 0.43f) return;
