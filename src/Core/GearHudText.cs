@@ -43,7 +43,7 @@ namespace LethalGearLeveling.Core
                     {
                         "Crit " + Percent(GearStats.ShovelCritChance(shovel)),
                         "Swing " + Bonus(GearStats.ShovelAttackSpeed(shovel)),
-                        $"Reach +{GearStats.ShovelReach(shovel) - 1.5f:0.##}m"
+                        $"Reach +{GearStats.ShovelReach(shovel) - GearStats.VanillaShovelReach:0.##}m"
                     };
 
                 case FlashlightItem flashlight when GearTypes.Get(flashlight) == GearType.Flashlight:
@@ -64,7 +64,7 @@ namespace LethalGearLeveling.Core
                     return new List<string>
                     {
                         "Thrust " + Bonus(GearStats.JetpackSpeed(jetpack)),
-                        $"Crash safety +{GearStats.JetpackCrashThreshold(jetpack) - 50f:0.#}",
+                        $"Crash safety +{GearStats.JetpackCrashThreshold(jetpack) - GearStats.VanillaCrashThreshold:0.#}",
                         "Battery drain -" + Percent(1f - GearStats.BatteryDrain(jetpack))
                     };
 
@@ -82,7 +82,7 @@ namespace LethalGearLeveling.Core
                     {
                         "Crit " + Percent(GearStats.KnifeCritChance(knife)),
                         "Stab " + Bonus(GearStats.KnifeAttackSpeed(knife)),
-                        $"Reach +{GearStats.KnifeReach(knife) - 0.75f:0.##}m"
+                        $"Reach +{GearStats.KnifeReach(knife) - GearStats.VanillaKnifeReach:0.##}m"
                     };
 
                 case PatcherTool zapGun:

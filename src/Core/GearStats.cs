@@ -6,13 +6,13 @@ namespace LethalGearLeveling.Core
     // The bonuses of an item's level: "per level gained" is (level - 1) * the config value.
     internal static class GearStats
     {
-        private const float vanillaShovelReach = 1.5f;
-        private const float vanillaKnifeReach = 0.75f;
-        private const float vanillaCrashThreshold = 50f;
+        public const float VanillaShovelReach = 1.5f;
+        public const float VanillaKnifeReach = 0.75f;
+        public const float VanillaCrashThreshold = 50f;
 
         public static float ShovelCritChance(Shovel shovel) => Gained(shovel, GearConfig.ShovelCritChancePerLevel);
         public static float ShovelAttackSpeed(Shovel shovel) => 1f + Gained(shovel, GearConfig.ShovelAttackSpeedPerLevel);
-        public static float ShovelReach(Shovel shovel) => vanillaShovelReach + Gained(shovel, GearConfig.ShovelReachPerLevel);
+        public static float ShovelReach(Shovel shovel) => VanillaShovelReach + Gained(shovel, GearConfig.ShovelReachPerLevel);
 
         public static float FlashlightBrightness(FlashlightItem flashlight) => 1f + Gained(flashlight, GearConfig.FlashlightBrightnessPerLevel);
         public static float FlashlightLightSize(FlashlightItem flashlight) => 1f + Gained(flashlight, GearConfig.FlashlightLightSizePerLevel);
@@ -20,7 +20,7 @@ namespace LethalGearLeveling.Core
         public static float LockPickerSpeed(LockPicker lockpicker) => 1f + Gained(lockpicker, GearConfig.LockPickerSpeedPerLevel);
 
         public static float JetpackSpeed(JetpackItem jetpack) => 1f + Gained(jetpack, GearConfig.JetpackSpeedPerLevel);
-        public static float JetpackCrashThreshold(JetpackItem jetpack) => vanillaCrashThreshold + Gained(jetpack, GearConfig.JetpackSafetyPerLevel);
+        public static float JetpackCrashThreshold(JetpackItem jetpack) => VanillaCrashThreshold + Gained(jetpack, GearConfig.JetpackSafetyPerLevel);
 
         public static float ShotgunDamage(ShotgunItem shotgun) => 1f + Gained(shotgun, GearConfig.ShotgunDamagePerLevel);
         public static float ShotgunRange(ShotgunItem shotgun) => 1f + Gained(shotgun, GearConfig.ShotgunRangePerLevel);
@@ -29,7 +29,7 @@ namespace LethalGearLeveling.Core
 
         public static float KnifeCritChance(KnifeItem knife) => Gained(knife, GearConfig.KnifeCritChancePerLevel);
         public static float KnifeAttackSpeed(KnifeItem knife) => 1f + Gained(knife, GearConfig.KnifeAttackSpeedPerLevel);
-        public static float KnifeReach(KnifeItem knife) => vanillaKnifeReach + Gained(knife, GearConfig.KnifeReachPerLevel);
+        public static float KnifeReach(KnifeItem knife) => VanillaKnifeReach + Gained(knife, GearConfig.KnifeReachPerLevel);
 
         public static float ZapGunRange(PatcherTool zapGun) => 1f + Gained(zapGun, GearConfig.ZapGunRangePerLevel);
         public static float ZapGunControl(PatcherTool zapGun) => 1f + Gained(zapGun, GearConfig.ZapGunControlPerLevel);

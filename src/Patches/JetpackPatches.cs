@@ -27,7 +27,7 @@ namespace LethalGearLeveling.Patches
         [HarmonyTranspiler]
         private static IEnumerable<CodeInstruction> SaferCrash(IEnumerable<CodeInstruction> instructions, MethodBase original)
         {
-            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(JetpackPatches), nameof(CrashThreshold)), 50f);
+            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(JetpackPatches), nameof(CrashThreshold)), GearStats.VanillaCrashThreshold);
         }
 
         public static float CrashThreshold(float vanilla, JetpackItem jetpack) => GearStats.JetpackCrashThreshold(jetpack);

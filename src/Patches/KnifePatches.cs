@@ -11,7 +11,6 @@ namespace LethalGearLeveling.Patches
     internal static class KnifePatches
     {
         private const float vanillaDamageInterval = 0.43f;
-        private const float vanillaReach = 0.75f;
 
         private static KnifeItem stabbingKnife;
         private static int stabCrits;
@@ -59,7 +58,7 @@ namespace LethalGearLeveling.Patches
         {
             instructions = VanillaConstants.Scale(instructions, original,
                 AccessTools.Method(typeof(KnifePatches), nameof(ScaleInterval)), vanillaDamageInterval);
-            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(KnifePatches), nameof(Reach)), vanillaReach);
+            return VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(KnifePatches), nameof(Reach)), GearStats.VanillaKnifeReach);
         }
 
         public static float Reach(float vanilla, KnifeItem knife) => GearStats.KnifeReach(knife);

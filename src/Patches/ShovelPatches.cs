@@ -8,7 +8,6 @@ namespace LethalGearLeveling.Patches
     [HarmonyPatch(typeof(Shovel))]
     internal static class ShovelPatches
     {
-        private const float vanillaReach = 1.5f;
 
         private static Shovel swingingShovel;
         private static int swingCrits;
@@ -43,7 +42,7 @@ namespace LethalGearLeveling.Patches
         private static IEnumerable<CodeInstruction> CritAfterDamageMods(IEnumerable<CodeInstruction> instructions, MethodBase original)
         {
             // after any other mod's damage adjustments apply; the reach too
-            instructions = VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(ShovelPatches), nameof(Reach)), vanillaReach);
+            instructions = VanillaConstants.Scale(instructions, original, AccessTools.Method(typeof(ShovelPatches), nameof(Reach)), GearStats.VanillaShovelReach);
             return WeaponCrits.InsertCritCall(
                 instructions,
                 AccessTools.Field(typeof(Shovel), "shovelHitForce"),
