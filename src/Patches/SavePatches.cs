@@ -90,7 +90,7 @@ namespace LethalGearLeveling.Patches
             }
 
             int[] itemIds = ES3.Load<int[]>("shipGrabbableItemIDs", saveFile);
-            int bitsSaved = ES3.KeyExists("shipItemSaveData", saveFile)
+            int entriesSaved = ES3.KeyExists("shipItemSaveData", saveFile)
                 ? ES3.Load<int[]>("shipItemSaveData", saveFile).Length
                 : 0;
 
@@ -98,7 +98,7 @@ namespace LethalGearLeveling.Patches
             List<Item> restored = itemIds.Where(id => id >= 0 && id < allItems.Count).Select(id => allItems[id]).ToList();
             int flaggedRestored = restored.Count(x => x.saveItemVariable);
             int safelyRestored = restored.Count(x => x.saveItemVariable && !flaggedItems.Contains(x));
-            if (flaggedRestored != bitsSaved && safelyRestored == bitsSaved)
+            if (flaggedRestored != entriesSaved && safelyRestored == entriesSaved)
             {
                 foreach (Item item in flaggedItems)
                 {
