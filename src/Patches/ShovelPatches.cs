@@ -8,7 +8,6 @@ namespace LethalGearLeveling.Patches
     [HarmonyPatch(typeof(Shovel))]
     internal static class ShovelPatches
     {
-
         private static Shovel swingingShovel;
         private static int swingCrits;
         private static bool swingCritEffectsPlayed;
